@@ -782,7 +782,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             try
             {
                 #region 表示校正設定
-                string Name = ".\\Platform\\Applications\\Plugins\\DataAccessors\\MppsDataAccessor\\CodeValueSetting.xml";
+                string Name = ".\\Platform\\Applications\\Plugins\\DataAccessors\\MppsDataAccessor\\CodeValueSetting.xml".Replace('\\', System.IO.Path.DirectorySeparatorChar);
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CodeValueSetting));
                 System.IO.FileStream fs1 = new System.IO.FileStream(Name, System.IO.FileMode.Open);
                 XmlReaderSettings readerSettings = new XmlReaderSettings();

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using Dradevio.Consoles.DataAccessors.MppsDataAccessor;
+using Dradevio.Platform.Frameworks.Creators;
+
+namespace MppsTests
+{
+    /// <summary>
+    /// Plays the host: runs in the build output, beside the shipped settings and the gateway
+    /// stand-in, hands the accessor a platform that logs to Log, and ends the gateway afterwards.
+    /// </summary>
+    public class Host : IDisposable
+    {
+        public readonly StringWriter Log = new StringWriter();
+        public readonly MppsDataAccessor Accessor;
+
+        public Host()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            Accessor = new MppsDataAccessor { platform = new PlatformAccessor(Log) };
+            Accessor.Initialize();
+        }
+
+        public void Dispose()
+        {
+            Accessor.End();
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        }
+    }
+}
