@@ -1221,9 +1221,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     {
                         val = ExpIdxDataList[k].GetValue("GPCS0007");
                         int _k = 0;
-                        // val.ToString() runs before the null test below, so a missing GPCS0007
-                        // throws and ends the send through the outer catch.
-                        int.TryParse(val.ToString(), out _k);
+                        int.TryParse(Convert.ToString(val), out _k);
                         // 変更ありの場合
                         if (val != null && _k != 0)
                         {
@@ -2499,15 +2497,15 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     for (int i = 0; i < 3; i++)
                     {
                         // Compares against the first three columns of each row. On a match the DB
-                        // code taken is column 2 and the type is column 1, and the last matching
-                        // row decides the type.
+                        // code and the VR of that row are taken, and the last matching row decides
+                        // the type.
                         int result = string.Compare(Tagcode, TugIdrow[loop1][i]);
 
                         //合致するコードが見つかった場合
                         if (result == 0)
                         {
-                            wk.Add(Tagcode.Replace(Tagcode, TugIdrow[loop1][2]));
-                            getDataType = TugIdrow[loop1][1];
+                            wk.Add(Tagcode.Replace(Tagcode, TugIdrow[loop1][DB_CODE_IDX]));
+                            getDataType = TugIdrow[loop1][VR_IDX];
                             nIndex += 1;
                         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the maker's DICOM gateway. The real gateway relays each MPPS request to the RIS;
 // this one answers each request file itself, with a reply file in the form the plug-in reads.
-// It runs in its own folder, beside the host's settings, until the end helper leaves a stop file.
+// It runs in its own folder, beside the host's settings, until the end helper names it in a stop file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +21,9 @@ using (FileStream stream = File.OpenRead("Platform/Applications/Plugins/DataAcce
 var serializer = new XmlSerializer(typeof(QueueRoot));
 var answered = new HashSet<string>();
 
-while (!File.Exists(StopFile))
+string processId = Environment.ProcessId.ToString();
+
+while (!(File.Exists(StopFile) && File.ReadAllLines(StopFile).Contains(processId)))
 {
     foreach (string requestPath in Directory.GetFiles(setting.ScuReqFolder, "MppsScu_*_Request_*.txt"))
     {
@@ -89,4 +91,3 @@ while (!File.Exists(StopFile))
     }
     Thread.Sleep(100);
 }
-File.Delete(StopFile);

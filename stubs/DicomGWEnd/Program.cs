@@ -1,6 +1,7 @@
-// Stand-in for the DICOM gateway's end helper: while a gateway stand-in runs, it leaves a stop
-// file in its folder, where the gateway beside it looks for one and then exits.
-if (System.Diagnostics.Process.GetProcessesByName("DicomGW").Length > 0)
-{
-    System.IO.File.WriteAllText("DicomGW.stop", "");
-}
+// Stand-in for the DICOM gateway's end helper: it leaves a stop file in its folder that names the
+// running gateway stand-ins; each of them that finds its own process id there exits.
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+File.WriteAllLines("DicomGW.stop", Process.GetProcessesByName("DicomGW").Select(p => p.Id.ToString()));

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Dradevio.Consoles.DataAccessors.MppsDataAccessor;
 using Dradevio.Platform.Frameworks.Creators;
@@ -24,6 +25,12 @@ namespace MppsTests
         public void Dispose()
         {
             Accessor.End();
+            // End does not wait for the end helper when no gateway runs: let it finish before
+            // the next test starts a gateway that it would stop.
+            foreach (Process helper in Process.GetProcessesByName("DicomGWEnd"))
+            {
+                helper.WaitForExit();
+            }
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         }
     }
