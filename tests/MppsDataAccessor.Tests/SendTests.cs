@@ -91,6 +91,7 @@ namespace MppsTests
             Assert.Contains("<tag id=\"00400252\">IN PROGRESS</tag>", text);
             Assert.Contains("<tag id=\"00080100\">XR_CHEST_LAT</tag>", text);
             Assert.Equal(2, request.InfoGroup[1].InfoGroup[1].tagArray[0].itemListArray.Length);
+            Assert.Contains("<tag id=\"00081155\">1.2.3.4.2</tag>", text);
             Assert.Equal(2, request.InfoGroup[2].tagArray.Single(t => t.id == "0040030E").itemListArray.Length);
             Assert.Contains("<tag id=\"20100050\">14INX17IN</tag>", text);
 
