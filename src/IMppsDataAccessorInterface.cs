@@ -31,8 +31,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
     }
 
     /// <summary>
-    /// MPPS message kind. sendMPPS cuts the first five characters of the name, so the names stay
-    /// as spelled.
+    /// MPPS message kind. sendMPPS drops the "MP_IS_" prefix of the name for the request kind and
+    /// the status, so the names stay as spelled.
     /// </summary>
     public enum MppsStatusType
     {

@@ -937,11 +937,10 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                     if (strTag == "00400252")
                                     {
                                         reqroot.InfoGroup[0].tagArray[nPatientStudy] = new tagClass();
-                                        // Drops the first five characters of the enum name, so
-                                        // MP_IS_COMPLETED gives "COMPLETED". IN_PROGRESS would
-                                        // give "OGRESS" this way, so the next lines overwrite it
-                                        // with "IN PROGRESS".
-                                        reqroot.InfoGroup[0].tagArray[nPatientStudy].tag = Type.ToString().Substring(5).ToUpper();
+                                        // Drops the "MP_IS_" prefix of the enum name, so
+                                        // MP_IS_DISCONTINUED and DISCONTINUED give "DISCONTINUED".
+                                        // IN_PROGRESS is overwritten with "IN PROGRESS" below.
+                                        reqroot.InfoGroup[0].tagArray[nPatientStudy].tag = Type.ToString().Replace("MP_IS_", "").ToUpper();
                                         if (Type == MppsStatusType.IN_PROGRESS)
                                         {
                                             reqroot.InfoGroup[0].tagArray[nPatientStudy].tag = "IN PROGRESS";
@@ -1908,9 +1907,9 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #region 共通情報
                 CommonInfoClass commoninfo = null;
                 commoninfo = reqroot.CommonInfo = new CommonInfoClass();
-                // Same five-character cut as the status tag. MP_IS_DISCONTINUED becomes
-                // "DISCONTINUED", and the gateway reads this as the request kind.
-                commoninfo.mpps_type = Type.ToString().Substring(5);
+                // The "MP_IS_" prefix is dropped as for the status tag: MP_IS_COMPLETED becomes
+                // "COMPLETED", and the gateway reads this as the request kind.
+                commoninfo.mpps_type = Type.ToString().Replace("MP_IS_", "");
 
                 #endregion
 

@@ -97,10 +97,14 @@ namespace MppsTests
 
             study.SetValue("GPPS0080", uid);
             Assert.Equal(MppsFuncDaResult.SUCCESS, Send(study, MppsStatusType.MP_IS_COMPLETED, out _, out nRet));
-            LastRequest(out text);
+            Assert.Equal("COMPLETED", LastRequest(out text).CommonInfo.mpps_type);
             Assert.Contains("<tag id=\"00001000\">" + uid + "</tag>", text);
-            Assert.Equal(MppsFuncDaResult.SUCCESS, Send(study, MppsStatusType.MP_IS_DISCONTINUED, out _, out nRet));
-            Assert.Equal(MppsFuncDaResult.SUCCESS, Send(study, MppsStatusType.DISCONTINUED, out _, out nRet));
+            foreach (MppsStatusType type in new[] { MppsStatusType.MP_IS_DISCONTINUED, MppsStatusType.DISCONTINUED })
+            {
+                Assert.Equal(MppsFuncDaResult.SUCCESS, Send(study, type, out _, out nRet));
+                Assert.Equal("DISCONTINUED", LastRequest(out text).CommonInfo.mpps_type);
+                Assert.Contains("<tag id=\"00400252\">DISCONTINUED</tag>", text);
+            }
         }
 
         [Fact]
