@@ -1229,7 +1229,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                             param1 = ExpIdxDataList[k].GetValue("GPCS0001");
                             for (int i = 0; i < ExpIdxList.Count; i++)
                             {
-                                if (ExpIdxList[i].GetValue("GPCS0001") == param1)
+                                if (object.Equals(ExpIdxList[i].GetValue("GPCS0001"), param1))
                                 {
                                     param2 = ExpIdxList[i].GetValue("GEPK0003");
 
@@ -1237,9 +1237,9 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                     for (int j = 0; j < RisMwm2ExpDicomrow.Length; j++)
                                     {
                                         // Matches column 4 of the table against the exposure's
-                                        // GEPK0003. Only rows with fewer than six fields qualify,
+                                        // GEPK0003. Only rows with exactly five fields qualify,
                                         // and the first match wins.
-                                        if ((string)param2 == RisMwm2ExpDicomrow[j][4] && RisMwm2ExpDicomrow[j].Length < 6) // 長さが6未満の行のみ対象
+                                        if (RisMwm2ExpDicomrow[j].Length > 4 && (string)param2 == RisMwm2ExpDicomrow[j][4] && RisMwm2ExpDicomrow[j].Length < 6) // 長さが6未満の行のみ対象
                                         {
                                             // Column 0 becomes 00080102, column 1 becomes 00080100
                                             // and column 2 becomes 00080104, in fixed slots 0, 1

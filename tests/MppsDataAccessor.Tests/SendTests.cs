@@ -114,6 +114,23 @@ namespace MppsTests
             Assert.Equal(0, nRet);
         }
 
+        // A short row in the conversion table is passed over, and each exposure of a modified
+        // protocol gets its code, however the host holds the protocol's value.
+        [Fact]
+        public void ModifiedProtocolIsLookedUpForEachOfItsExposures()
+        {
+            string table = Path.GetTempFileName();
+            File.WriteAllText(table, "99LOCAL,XR_SHORT\n99LOCAL,XR_CHEST_LAT,Chest lateral,CHEST,P002\n");
+            Assert.Equal(0, Accessor.ReadRisMwm2ExpDicom(table));
+            File.Delete(table);
+            DataSource study = Study();
+            study.GetDataSourceList("ExposureConditionIndex").Add(Exposure(new string("LAT".ToCharArray()), "1", true));
+
+            Assert.Equal(MppsFuncDaResult.SUCCESS, Send(study, MppsStatusType.IN_PROGRESS, out _, out _));
+            itemListClass[] protocols = LastRequest(out _).InfoGroup[1].InfoGroup[0].tagArray[0].itemListArray;
+            Assert.Equal(2, protocols.Count(item => item?.tagArray[1]?.tag == "XR_CHEST_LAT"));
+        }
+
         // Job 6: a connection status gives nRet 1, a data error marks the channel until a good reply.
         [Fact]
         public void GatewayErrorsAreReportedOnTheDevice()
