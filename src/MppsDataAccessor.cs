@@ -246,7 +246,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                     foreach (MppsDeviceInfo mppsDaEntity3 in DaEntitys)
                     {
-                        mppsDaEntity3.DeviceStatus = 1;
+                        mppsDaEntity3.DeviceStatus = 255;
                     }
                 }
                 else
@@ -415,7 +415,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             {
                 // Rows starting with ";" are comments. Columns are used as info group, DICOM tag,
                 // VR, DB code and PN area by the *_IDX fields.
-                TextFieldParser parser = new TextFieldParser(path, Encoding.GetEncoding("utf-8"));
+                using TextFieldParser parser = new TextFieldParser(path, Encoding.GetEncoding("utf-8"));
                 parser.TextFieldType = FieldType.Delimited;
                 parser.SetDelimiters(",");
                 parser.CommentTokens = new string[] { ";" };
@@ -482,11 +482,11 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     // cannot be read as replies to new requests.
                     if (Directory.Exists(folders[i]))
                     {
-                        result = this.DeleteFiles(folders[i]);
+                        result &= this.DeleteFiles(folders[i]);
                     }
                     else
                     {
-                        result = this.MakeFolders(folders[i]);
+                        result &= this.MakeFolders(folders[i]);
                     }
                 }
             }
@@ -595,7 +595,15 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 my_info.FileName = System.IO.Path.GetFullPath(DicomGwEndexePath);      // 起動するアプリケーション
 
                 // --- 「起動するアプリケーションの情報」のとおりに起動
-                Process.Start(my_info);
+                // A helper that cannot start still leaves the wait and the forced end below.
+                try
+                {
+                    Process.Start(my_info);
+                }
+                catch (Exception ex)
+                {
+                    Platform.WriteLog(ex.Message, 1, true);
+                }
 
                 // --- 終了が確認されるまでチェック
                 int nCnt = 0;
@@ -784,7 +792,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #region 表示校正設定
                 string Name = ".\\Platform\\Applications\\Plugins\\DataAccessors\\MppsDataAccessor\\CodeValueSetting.xml".Replace('\\', System.IO.Path.DirectorySeparatorChar);
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CodeValueSetting));
-                System.IO.FileStream fs1 = new System.IO.FileStream(Name, System.IO.FileMode.Open);
+                using System.IO.FileStream fs1 = new System.IO.FileStream(Name, System.IO.FileMode.Open);
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
                 readerSettings.DtdProcessing = DtdProcessing.Prohibit;
                 readerSettings.XmlResolver = null;
@@ -1945,9 +1953,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                 bool bCheckTimeoutFlg = false;
                 int nCnt = 0;
-                // Polls the response folder 100 times at 100 ms, about 10 seconds in all. If no
-                // file appears, bCheckTimeoutFlg stays false and the timeout branch below reports
-                // it.
+                // Polls the response folder every 100 ms for nTimeOut seconds. If no file
+                // appears, bCheckTimeoutFlg stays false and the timeout branch below reports it.
                 while (true)
                 {
                     if (File.Exists(strFileName))
@@ -2087,7 +2094,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                     nCnt++;
 
-                    if (nCnt >= 100)
+                    if (nCnt >= nTimeOut * 10)
                     {
                         break;
                     }
@@ -2545,7 +2552,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
             try
             {
-                TextFieldParser parser = new TextFieldParser(path, Encoding.GetEncoding("utf-8"));
+                using TextFieldParser parser = new TextFieldParser(path, Encoding.GetEncoding("utf-8"));
                 parser.TextFieldType = FieldType.Delimited;
                 // The conversion table accepts comma or tab separators and at most 10000 rows. A
                 // row may have any number of fields, and the protocol match reads field 4.
