@@ -5,7 +5,7 @@ namespace MppsTests
 {
     public class LookupTests : Host
     {
-        // Job 8: the DB code and VR of a tag come from the TugID table that Start loads.
+        // The DB code and VR of a tag come from the TugID table that Start loads.
         [Fact]
         public void TagLookupGivesDbCodeAndVr()
         {
@@ -15,7 +15,7 @@ namespace MppsTests
             Assert.Equal("LO", type);
         }
 
-        // Job 6's rule: "0000" succeeds, a connection code gives 1, any other code 2.
+        // The gateway's status rule: "0000" succeeds, a connection code gives 1, any other code 2.
         [Fact]
         public void StatusCheckSortsConnectionAndDataErrors()
         {
@@ -26,7 +26,6 @@ namespace MppsTests
             Assert.Equal(2, Accessor.StatusChk("0110"));
         }
 
-        // Job 9.
         [Fact]
         public void ValuesConvertToDicomForms()
         {
@@ -38,7 +37,7 @@ namespace MppsTests
             Assert.Equal("", Accessor.ConvertFilmSizeID(11));
         }
 
-        // Job 10: requests made within one second get distinct names.
+        // Requests made within one second get distinct names.
         [Fact]
         public void QueueFileNamesCountUpWithinOneSecond()
         {

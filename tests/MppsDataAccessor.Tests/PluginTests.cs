@@ -10,7 +10,7 @@ namespace MppsTests
 {
     public class PluginTests
     {
-        // Job 1: the host creates the plug-in, initializes it and asks it for its instance.
+        // The host creates the plug-in, initializes it and asks it for its instance.
         [Fact]
         public void HostLoadsThePluginAndGetsTheMppsInstance()
         {
@@ -27,7 +27,7 @@ namespace MppsTests
             Assert.Equal("1.0.0.0", accessor.GetVersion());
         }
 
-        // Job 11: WriteLog routes by kind and flags to the platform's log and standard log.
+        // WriteLog routes by kind and flags to the platform's log and standard log.
         [Fact]
         public void WriteLogReachesThePlatformLogs()
         {

@@ -75,7 +75,7 @@ namespace MppsTests
             }
         }
 
-        // Jobs 4 and 5: N-CREATE from the study, then N-SET with the start's UID.
+        // N-CREATE from the study, then N-SET with the start's UID.
         [Fact]
         public void StartThenCompletionAndDiscontinuation()
         {
@@ -131,7 +131,7 @@ namespace MppsTests
             Assert.Equal(2, protocols.Count(item => item?.tagArray[1]?.tag == "XR_CHEST_LAT"));
         }
 
-        // Job 6: a connection status gives nRet 1, a data error marks the channel until a good reply.
+        // A connection status gives nRet 1, a data error marks the channel until a good reply.
         [Fact]
         public void GatewayErrorsAreReportedOnTheDevice()
         {

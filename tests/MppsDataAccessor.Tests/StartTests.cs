@@ -10,7 +10,7 @@ namespace MppsTests
 {
     public class StartTests : Host
     {
-        // Jobs 2 and 3: Start on the shipped settings empties the queues, runs the gateway and
+        // Start on the shipped settings empties the queues, runs the gateway and
         // lists the two PPS channels.
         [Fact]
         public void StartRunsTheGatewayAndListsTheChannels()
@@ -41,7 +41,7 @@ namespace MppsTests
             Directory.Delete(empty, true);
         }
 
-        // Job 7: End runs the end helper, and the gateway leaves without being killed.
+        // End runs the end helper, and the gateway leaves without being killed.
         [Fact]
         public void EndStopsTheGatewayThroughItsEndHelper()
         {
