@@ -2108,9 +2108,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     var param = new Dictionary<string, string>();
                     Platform.PluginInstance.CreateEventInfo(ERROR_ID_TIMEOUT, param, out EventInfo eventInfo);
 
-                    int iSeq = 1;
-                    bool wrietLogflg = true;
-                    Platform.WriteLog("TimeOut", iSeq, wrietLogflg);
+                    Platform.WriteLog("TimeOut", 1, true);
 
                     eRet = MppsFuncDaResult.TIMEOUT;
                     nRet = 1;
@@ -2683,9 +2681,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             }
             catch (Exception ex)
             {
-                int iSeq = 1;
-                bool wrietLogflg = true;
-                Platform.WriteLog(ex.Message, iSeq, wrietLogflg);
+                Platform.WriteLog(ex.Message, 1, true);
             }
 
             #region 終了ログ出力
@@ -2729,9 +2725,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             }
             catch (Exception ex)
             {
-                int iSeq = 1;
-                bool wrietLogflg = true;
-                Platform.WriteLog(ex.Message, iSeq, wrietLogflg);
+                Platform.WriteLog(ex.Message, 1, true);
             }
 
             return wk;
@@ -2784,9 +2778,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             }
             catch (Exception ex)
             {
-                int iSeq = 1;
-                bool wrietLogflg = true;
-                Platform.WriteLog(ex.Message, iSeq, wrietLogflg);
+                Platform.WriteLog(ex.Message, 1, true);
             }
 
             return convertData;
@@ -2834,24 +2826,18 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     {
                         if (ErrorCodeList[i] == status)
                         {
-                            int iSeq = 1;
-                            bool wrietLogflg = true;
-                            Platform.WriteLog(string.Format("DicomGW conection Error. response[1]"), iSeq, wrietLogflg);
+                            Platform.WriteLog(string.Format("DicomGW conection Error. response[1]"), 1, true);
                             return 1;
                         }
                     }
-                    int iSeq2 = 1;
-                    bool wrietLogflg2 = true;
-                    Platform.WriteLog(string.Format("DicomGW Data Error. response[1]"), iSeq2, wrietLogflg2);
+                    Platform.WriteLog(string.Format("DicomGW Data Error. response[1]"), 1, true);
                     return 2;
 
                 }
             }
             catch (Exception ex)
             {
-                int iSeq = 1;
-                bool wrietLogflg = true;
-                Platform.WriteLog(ex.Message, iSeq, wrietLogflg);
+                Platform.WriteLog(ex.Message, 1, true);
                 return 2;
             }
 
@@ -2867,20 +2853,15 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
         /// </summary>
         public override ProcessResult SystemEnd()
         {
-            int iSeq = 4;
-            bool wrietLogflg = true;
-
             #region 開始ログ出力
-            Platform.WriteLog("SystemEnd() Start", iSeq, wrietLogflg);
+            Platform.WriteLog("SystemEnd() Start", 4, true);
             #endregion
 
             DicomGWEnd();
 
 
             #region 終了ログ出力
-            iSeq = 4;
-            wrietLogflg = true;
-            Platform.WriteLog(string.Format("SystemEnd() End return[{0}]", ProcessResult.SUCCESS), iSeq, wrietLogflg);
+            Platform.WriteLog(string.Format("SystemEnd() End return[{0}]", ProcessResult.SUCCESS), 4, true);
             #endregion
 
             return ProcessResult.SUCCESS;
@@ -2894,11 +2875,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
         /// <returns></returns>
         public override SystemEndRequestResult SystemEndRequest()
         {
-            int iSeq = 4;
-            bool wrietLogflg = true;
-
             #region 開始ログ出力
-            Platform.WriteLog("SystemEndRequest() Start", iSeq, wrietLogflg);
+            Platform.WriteLog("SystemEndRequest() Start", 4, true);
             #endregion
 
             try
@@ -2906,16 +2884,12 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             }
             catch (Exception ex)
             {
-                iSeq = 1;
-                wrietLogflg = true;
-                Platform.WriteLog(ex.Message, iSeq, wrietLogflg);
+                Platform.WriteLog(ex.Message, 1, true);
                 return SystemEndRequestResult.ERROR_ABORT;
             }
 
             #region 終了ログ出力
-            iSeq = 4;
-            wrietLogflg = true;
-            Platform.WriteLog(string.Format("SystemEndRequest() End return[{0}]", SystemEndRequestResult.NO_PROB), iSeq, wrietLogflg);
+            Platform.WriteLog(string.Format("SystemEndRequest() End return[{0}]", SystemEndRequestResult.NO_PROB), 4, true);
             #endregion
 
             return SystemEndRequestResult.NO_PROB;
