@@ -290,7 +290,6 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
         private bool SetupInforead()
         {
             bool result = true;
-            FileStream fs = null;
 
             #region 開始ログ出力
             Platform.WriteLog(string.Format("SetupInforead() Start"));
@@ -344,10 +343,6 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             {
                 Platform.WriteLog("SetupInforead() Error[" + ex.Message + "]", 1, true);
                 result = false;
-            }
-            finally
-            {
-                if (fs != null) fs.Close();
             }
 
             #region 終了ログ出力
@@ -420,7 +415,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 parser.SetDelimiters(",");
                 parser.CommentTokens = new string[] { ";" };
 
-                string[][] row; ;
+                string[][] row;
                 // At most 500 rows are read. A longer file throws when indexing and makes the
                 // method return 1.
                 row = new string[500][];
@@ -531,7 +526,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             Platform.WriteLog(string.Format("DeleteFiles() Start folder=[{0}]", folder));
             bool result = false;
             string[] fileNames = Directory.GetFiles(folder);
-            for (int i = 0, loopTo = fileNames.Length; i < loopTo; i++)
+            for (int i = 0; i < fileNames.Length; i++)
             {
                 File.Delete(fileNames[i]);
             }
@@ -829,8 +824,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #endregion
 
                 #region 撮影詳細情報ExposureConditionIndex利用
-                List<DataSource> ExpIdxList = new List<DataSource>();
-                ExpIdxList = PatientStudy.GetDataSourceList("ExposureConditionIndex");
+                List<DataSource> ExpIdxList = PatientStudy.GetDataSourceList("ExposureConditionIndex");
                 if (ExpIdxList != null)
                 {
                     nExpCount = ExpIdxList.Count;
@@ -1461,13 +1455,13 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = "Protocol Name";
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = (string)TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
                                     }
                                     else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "0008103E" && val == null)
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = "Series Description";
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = (string)TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
                                     }
                                     else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00080054" )
                                     {
@@ -1475,7 +1469,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         // 00080054 comes from the study's GPPS0004, not from the
                                         // series.
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = Convert.ToString(PatientStudy.GetValue("GPPS0004"));
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = (string)TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
                                     }
                                     else
                                     {
@@ -1496,9 +1490,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                             seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy("00081140");
                             seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].type = string.Copy("SQ");
                             int nTempCnt1 = 0;
-                            Series tempSeriesModule = new Series();
-                            tempSeriesModule = dataSourceList[series] as Series;
-                            ExposureConditionIndex exposureConditionIndex = new ExposureConditionIndex();
+                            Series tempSeriesModule = dataSourceList[series] as Series;
+                            ExposureConditionIndex exposureConditionIndex;
                             int nExpIndexCount = 0;
                             if (tempSeriesModule.expIndexList != null)
                             {
@@ -1588,10 +1581,9 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 {
                     if (nExpCount > 0)
                     {
-                        List<DataSource> ExposureConditionDetailList = new List<DataSource>();
                         // Study-level dose values come from the first exposure's first detail
                         // only.
-                        ExposureConditionDetailList = ExpIdxList[0].GetDataSourceList("ExposureConditionDetail");
+                        List<DataSource> ExposureConditionDetailList = ExpIdxList[0].GetDataSourceList("ExposureConditionDetail");
 
                         if (ExposureConditionDetailList != null && ExposureConditionDetailList.Count > 0)
                         {
@@ -1883,11 +1875,10 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         }
                                         else if (TugIdrow[m][DICOM_TAG_IDX] == "20100050")
                                         {
-                                            string sConvertData = null;
                                             // Reads OPDimgsz through opdp_1 on the detail itself,
                                             // while the copy count above goes through
                                             // OutputCondition.opdp_1.
-                                            sConvertData = ConvertFilmSizeID(exposureConditionDetail.opdp_1.OPDimgsz);
+                                            string sConvertData = ConvertFilmSizeID(exposureConditionDetail.opdp_1.OPDimgsz);
                                             filmconsInfo.tagArray[0].itemListArray[i].tagArray[nPatientStudy] = new tagClass();
                                             filmconsInfo.tagArray[0].itemListArray[i].tagArray[nPatientStudy].tag = sConvertData;
                                             filmconsInfo.tagArray[0].itemListArray[i].tagArray[nPatientStudy].id = TugIdrow[m][DICOM_TAG_IDX];
@@ -2036,8 +2027,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                             param.Add(GW_ERROR_CODE, resroot.CommonInfo.err_code);
                             param.Add(GW_ERROR_MESSAGE, resroot.CommonInfo.err_message);
                             Platform.PluginInstance.CreateEventInfo(resroot.CommonInfo.status, param, out eventInfo);
-                            string eventCode_ = resroot.CommonInfo.err_code;
-                            Platform.WriteLog(eventInfo.Message, 1, true, false, false, eventCode_);
+                            Platform.WriteLog(eventInfo.Message, 1, true, false, false, resroot.CommonInfo.err_code);
                             eRet = MppsFuncDaResult.FAILURE_QUERY;
                         }
 
@@ -2054,7 +2044,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                 {
                                     // Listeners are notified only when the status changes: on
                                     // recovery from 255 to 1, and each time an error sets 255.
-                                    if (DaEntitys[i].DeviceStatus == (int)255)
+                                    if (DaEntitys[i].DeviceStatus == 255)
                                     {
                                         DaEntitys[i].DeviceStatus = 1;
                                         DaEntitys[i].NotifyValueChanged(this, null);
@@ -2367,12 +2357,10 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     // Builds the name prefix. For example, the third request in one second gives
                     // "MppsScu_yyyyMMddHHmmss_002_0_". SqNum is padded to three digits and simply
                     // grows longer past 999.
-                    strQueFileName = string.Format(QueAPName + NowTimeDataTime + string.Format("_{0:d3}_{1}_", SqNum, Result), new object[0]);
-
-                    object[] objArray1 = new object[] { strQueFileName, Target, Opeartion, MppsDataAccessor.QUE_FILE_EXT };
+                    strQueFileName = QueAPName + NowTimeDataTime + string.Format("_{0:d3}_{1}_", SqNum, Result);
 
                     // 連番、拡張子を追加してQueファイル名の作成
-                    strQueFileName = string.Concat(objArray1);
+                    strQueFileName = string.Concat(strQueFileName, Target, Opeartion, MppsDataAccessor.QUE_FILE_EXT);
                 }
 
                 finally
@@ -2486,7 +2474,6 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
         /// <returns>Dbコード</returns>
         public List<string> TagCode2Dbcode(string Tagcode, out string DataType)
         {
-            bool loop = false;
             string getDataType = "ST";
             List<string> wk = null;
             DataType = "";
@@ -2494,8 +2481,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             {
                 wk = new List<string>();
 
-                int nIndex = 0;
-                for (int loop1 = 0, loopTo = TugIdrow.Length; loop1 < loopTo; loop1++)
+                for (int loop1 = 0; loop1 < TugIdrow.Length; loop1++)
                 {
                     //DICOMCODEとの合致を調べる
                     for (int i = 0; i < 3; i++)
@@ -2510,14 +2496,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                         {
                             wk.Add(Tagcode.Replace(Tagcode, TugIdrow[loop1][DB_CODE_IDX]));
                             getDataType = TugIdrow[loop1][VR_IDX];
-                            nIndex += 1;
                         }
 
-                    }
-
-                    if (loop)
-                    {
-                        break;
                     }
 
                 }
@@ -2558,7 +2538,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 parser.SetDelimiters(parserDelimiter);
                 parser.CommentTokens = new string[] { ";" };
 
-                string[][] row; ;
+                string[][] row;
                 row = new string[10000][];
                 for (int i = 0; i < row.Length; i++)
                 {
@@ -2994,8 +2974,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             // Only the creator interface is served. Any other type yields its default value.
             if (typeof(T).Equals(typeof(Dradevio.Platform.Frameworks.Creators.IDataAccessorCreator)))
             {
-                Object o = this;
-                return (T)o;
+                return (T)(object)this;
             }
             else
                 return default(T);
