@@ -2312,14 +2312,11 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
             try
             {
-                bool lockTaken = false;
-                try
+                // QueFileTime and SqNum are static, so reading and updating them must stay
+                // inside the lock. Otherwise two callers in the same second could get the same
+                // file name.
+                lock (QueFileNameLock)
                 {
-                    // QueFileTime and SqNum are static, so reading and updating them must stay
-                    // inside the lock. Otherwise two callers in the same second could get the same
-                    // file name.
-                    Monitor.Enter(QueFileNameLock, ref lockTaken);
-
                     string QueAPName;
                     int Opeartion = 0;
                     int Result = 0;
@@ -2361,14 +2358,6 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                     // 連番、拡張子を追加してQueファイル名の作成
                     strQueFileName = string.Concat(strQueFileName, Target, Opeartion, MppsDataAccessor.QUE_FILE_EXT);
-                }
-
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        Monitor.Exit(QueFileNameLock);
-                    }
                 }
             }
             catch (Exception ex)
