@@ -1154,7 +1154,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                         val = PatientStudy.GetValue(TugIdrow[nGroupOuterLop][DB_CODE_IDX]);
                         // When the study has no modality, the configured Modality is used, and an
                         // empty string when that is unset too.
-                        if (TugIdrow[nGroupOuterLop][1] == "00080060" && val == null)
+                        if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00080060" && val == null)
                         {
                             if (Modality == null)
                                 val = string.Copy("");
@@ -2286,7 +2286,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             string fileCore = CreateQueFileName("SCP");
             // Strips the extension so the core can be reused for both the request and the response
             // file names.
-            fileCore = fileCore.Replace(".txt", "");
+            fileCore = fileCore.Replace(QUE_FILE_EXT, "");
 
             #region 終了ログ出力
 
@@ -2641,7 +2641,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 {
                     for (int i = 0; i < TagIdRow.Length; i++)
                     {
-                        if (TagIdRow[i][0] == InfoGroupName)
+                        if (TagIdRow[i][INFO_GROUP_TAG_IDX] == InfoGroupName)
                         {
                             wk = wk + 1;
                         }
