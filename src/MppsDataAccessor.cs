@@ -77,7 +77,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
         private int DICOM_TAG_IDX = 1;			// TugIdrow[n][DICOM_TAG_IDX];
         private int VR_IDX = 2;			// TugIdrow[n][VR_IDX];
         private int DB_CODE_IDX = 3;			// TugIdrow[n][DB_CODE_IDX];
-        private int PN_AREA_IDX = 4;			// TugIdrow[n][PH_AREA_IDX];
+        private int PN_AREA_IDX = 4;			// TugIdrow[n][PN_AREA_IDX];
         #endregion
 
         #region DA接続メンバ
@@ -195,8 +195,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 if (false == result)
                 {
                     nErrorCount++;
-                    var patams = new Dictionary<string, string>();
-                    Platform.PluginInstance.CreateEventInfo(ERROR_ID_SETTING, patams, out eventInfo);
+                    var param = new Dictionary<string, string>();
+                    Platform.PluginInstance.CreateEventInfo(ERROR_ID_SETTING, param, out eventInfo);
                 }
                 #endregion
 
@@ -241,8 +241,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 if (false == result)
                 {
                     nErrorCount++;
-                    var patams = new Dictionary<string, string>();
-                    Platform.PluginInstance.CreateEventInfo(ERROR_ID_INITIALIZE, patams, out eventInfo);
+                    var param = new Dictionary<string, string>();
+                    Platform.PluginInstance.CreateEventInfo(ERROR_ID_INITIALIZE, param, out eventInfo);
 
                     foreach (MppsDeviceInfo mppsDaEntity3 in DaEntitys)
                     {
@@ -732,8 +732,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
             FileStream fs = null;
 
             // Mpps送信メッセージUID分け用フラグ
-            bool moddel_flg_Affect = (bAffectedSOPInstanceUID == "0" ? false : true);
-            bool moddel_flg_SOP = (bSOPInstanceUID == "0" ? false : true);
+            bool uid_flg_Affect = (bAffectedSOPInstanceUID == "0" ? false : true);
+            bool uid_flg_SOP = (bSOPInstanceUID == "0" ? false : true);
 
             int cnt_INFO_GROUP_ORD_INF = 0;
             int cnt_INFO_GROUP_IMG_ACQ = 0;
@@ -791,8 +791,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
                 readerSettings.DtdProcessing = DtdProcessing.Prohibit;
                 readerSettings.XmlResolver = null;
-                CodeValueSetting auther = (CodeValueSetting)serializer.Deserialize(XmlReader.Create(fs1, readerSettings));
-                CodeValueAdjust = auther.CodeValueAdjust;
+                CodeValueSetting codeValueSetting = (CodeValueSetting)serializer.Deserialize(XmlReader.Create(fs1, readerSettings));
+                CodeValueAdjust = codeValueSetting.CodeValueAdjust;
                 bool CodeValueAdjustflg = Convert.ToBoolean(CodeValueAdjust);
                 fs1.Close();
                 #endregion
@@ -800,13 +800,13 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #region SopClassUid作成
                 // The second N-CREATE class UID is set only when both UID flags are on. Otherwise
                 // tag 00080016 is left out of the request.
-                SopClassUidMake(moddel_flg_Affect, moddel_flg_SOP, out string strNcSopClassUid1, out string strNcSopClassUid2, out string strNsSopClassUid);
+                SopClassUidMake(uid_flg_Affect, uid_flg_SOP, out string strNcSopClassUid1, out string strNcSopClassUid2, out string strNsSopClassUid);
                 #endregion
 
                 #region SopInstanceUid作成
                 // Instance UIDs stay null unless the Affected flag is on. In that case the
                 // N-CREATE and N-SET UIDs share one generated value.
-                SopInstanceUidMake(moddel_flg_Affect, moddel_flg_SOP, out string strNcSopInstanceUid, out string strNcSopInstanceUid2, out string strNsSopInstanceUid);
+                SopInstanceUidMake(uid_flg_Affect, uid_flg_SOP, out string strNcSopInstanceUid, out string strNcSopInstanceUid2, out string strNsSopInstanceUid);
                 strSopInstanceUid = strNcSopInstanceUid;
                 #endregion
 
@@ -1131,30 +1131,30 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #endregion
 
                 #region 画像情報
-                InfoGroupClass imgaqcInfo = null;
+                InfoGroupClass imgacqInfo = null;
                 nPatientStudy = 0;
                 reqroot.InfoGroup[1] = new InfoGroupClass();                              //2つ目はIMG_ACQ
-                imgaqcInfo = reqroot.InfoGroup[1];
+                imgacqInfo = reqroot.InfoGroup[1];
                 // Two slots are allocated for IMG_ACQ. A table with more IMG_ACQ rows would
                 // overflow this array.
-                imgaqcInfo.tagArray = new tagClass[2];
-                imgaqcInfo.type = string.Copy("IMG_ACQ");
-                int nGroupOuterLop;
+                imgacqInfo.tagArray = new tagClass[2];
+                imgacqInfo.type = string.Copy("IMG_ACQ");
+                int nGroupOuterLoop;
 
                 #region Dicom ModalityTag情報の取得
-                for (nGroupOuterLop = 0; nGroupOuterLop < nLen_TugIdrow; nGroupOuterLop++)
+                for (nGroupOuterLoop = 0; nGroupOuterLoop < nLen_TugIdrow; nGroupOuterLoop++)
                 {
                     // Image acquisition tags are sent only with N-CREATE. For other types the
                     // group keeps its empty slots.
                     if (Type != MppsStatusType.IN_PROGRESS)
                         break;
 
-                    if (TugIdrow[nGroupOuterLop][INFO_GROUP_TAG_IDX] == "IMG_ACQ")
+                    if (TugIdrow[nGroupOuterLoop][INFO_GROUP_TAG_IDX] == "IMG_ACQ")
                     {
-                        val = PatientStudy.GetValue(TugIdrow[nGroupOuterLop][DB_CODE_IDX]);
+                        val = PatientStudy.GetValue(TugIdrow[nGroupOuterLoop][DB_CODE_IDX]);
                         // When the study has no modality, the configured Modality is used, and an
                         // empty string when that is unset too.
-                        if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00080060" && val == null)
+                        if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00080060" && val == null)
                         {
                             if (Modality == null)
                                 val = string.Copy("");
@@ -1164,15 +1164,15 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                         if (val == null)
                         {
-                            imgaqcInfo.tagArray[nPatientStudy] = new tagClass();
-                            imgaqcInfo.tagArray[nPatientStudy].tag = string.Copy("");
-                            imgaqcInfo.tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLop][DICOM_TAG_IDX]);
+                            imgacqInfo.tagArray[nPatientStudy] = new tagClass();
+                            imgacqInfo.tagArray[nPatientStudy].tag = string.Copy("");
+                            imgacqInfo.tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX]);
                         }
                         else
                         {
-                            imgaqcInfo.tagArray[nPatientStudy] = new tagClass();
-                            imgaqcInfo.tagArray[nPatientStudy].tag = string.Copy((string)val);
-                            imgaqcInfo.tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLop][DICOM_TAG_IDX]);
+                            imgacqInfo.tagArray[nPatientStudy] = new tagClass();
+                            imgacqInfo.tagArray[nPatientStudy].tag = string.Copy((string)val);
+                            imgacqInfo.tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX]);
                         }
                         nPatientStudy++;
                     }
@@ -1181,13 +1181,13 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
 
                 #region PRTCOLInfo情報の取得
                 InfoGroupClass prtcolInfo = null;
-                imgaqcInfo.InfoGroup = new InfoGroupClass[2];
+                imgacqInfo.InfoGroup = new InfoGroupClass[2];
                 nPatientStudy = 0;
 
-                if (imgaqcInfo.InfoGroup != null)
+                if (imgacqInfo.InfoGroup != null)
                 {
-                    imgaqcInfo.InfoGroup[0] = new InfoGroupClass();
-                    prtcolInfo = imgaqcInfo.InfoGroup[0];
+                    imgacqInfo.InfoGroup[0] = new InfoGroupClass();
+                    prtcolInfo = imgacqInfo.InfoGroup[0];
                     prtcolInfo.tagArray = new tagClass[1];
                     prtcolInfo.type = string.Copy("PFM_PROTOCOL");
                     prtcolInfo.tagArray[0] = new tagClass();
@@ -1221,10 +1221,10 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     for (int k = 0; k < ExpIdxDataList.Count; k++)
                     {
                         val = ExpIdxDataList[k].GetValue("GPCS0007");
-                        int _k = 0;
-                        int.TryParse(Convert.ToString(val), out _k);
+                        int modificationFlag = 0;
+                        int.TryParse(Convert.ToString(val), out modificationFlag);
                         // 変更ありの場合
-                        if (val != null && _k != 0)
+                        if (val != null && modificationFlag != 0)
                         {
                             Platform.WriteLog(string.Format("MODIFICATION_FLAG=[{0}]", val));
 
@@ -1345,8 +1345,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 InfoGroupClass seriesInfo = null;
 
                 nPatientStudy = 0;
-                imgaqcInfo.InfoGroup[1] = new InfoGroupClass();
-                seriesInfo = imgaqcInfo.InfoGroup[1];
+                imgacqInfo.InfoGroup[1] = new InfoGroupClass();
+                seriesInfo = imgacqInfo.InfoGroup[1];
                 seriesInfo.tagArray = new tagClass[1];
                 seriesInfo.type = string.Copy("PFM_SERIES");
                 seriesInfo.tagArray[0] = new tagClass();
@@ -1377,14 +1377,14 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                         bool PNFLG = false;
                         bool PNFLGSTU = false;
                         #region Dicom Tag情報の取得
-                        for (nGroupOuterLop = 0; nGroupOuterLop < nLen_TugIdrow; nGroupOuterLop++)
+                        for (nGroupOuterLoop = 0; nGroupOuterLoop < nLen_TugIdrow; nGroupOuterLoop++)
                         {
-                            if (TugIdrow[nGroupOuterLop][INFO_GROUP_TAG_IDX] == "PFM_SERIES")
+                            if (TugIdrow[nGroupOuterLoop][INFO_GROUP_TAG_IDX] == "PFM_SERIES")
                             {
 
-                                val = dataSourceList[series].GetValue(TugIdrow[nGroupOuterLop][DB_CODE_IDX]);
+                                val = dataSourceList[series].GetValue(TugIdrow[nGroupOuterLoop][DB_CODE_IDX]);
 
-                                if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00081050")
+                                if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00081050")
                                 {
                                     // 00081050 and 00081070 are written at most once per series,
                                     // even if the table lists them more than once.
@@ -1395,7 +1395,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         param3 = dataSourceList[series].GetValue("GPSE0017");
 
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLop][DICOM_TAG_IDX]);
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX]);
                                         if (param1 == null && param2 == null && param3 == null)
                                         {
                                             //nothing
@@ -1418,7 +1418,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         PNFLG = true;
                                     }
                                 }
-                                else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00081070")
+                                else if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00081070")
                                 {
                                     if (PNFLGSTU == false)
                                     {
@@ -1427,7 +1427,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         param3 = dataSourceList[series].GetValue("GPSE0014");
 
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLop][DICOM_TAG_IDX]);
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX]);
                                         if (param1 == null && param2 == null && param3 == null)
                                         {
                                             //nothing
@@ -1451,31 +1451,31 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                 {
                                     // Protocol name and series description fall back to fixed text
                                     // when the series has no value.
-                                    if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00181030" && val == null)
+                                    if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00181030" && val == null)
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = "Protocol Name";
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                     }
-                                    else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "0008103E" && val == null)
+                                    else if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "0008103E" && val == null)
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = "Series Description";
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                     }
-                                    else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00080054" )
+                                    else if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00080054" )
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         // 00080054 comes from the study's GPPS0004, not from the
                                         // series.
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = Convert.ToString(PatientStudy.GetValue("GPPS0004"));
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                     }
                                     else
                                     {
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy] = new tagClass();
                                         seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].tag = Convert.ToString(val);
-                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLop][DICOM_TAG_IDX]);
+                                        seriesInfo.tagArray[0].itemListArray[series].tagArray[nPatientStudy].id = string.Copy(TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX]);
                                     }
                                     nPatientStudy = nPatientStudy + 1;
                                 }
@@ -1591,7 +1591,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                 ExposureConditionDetailList[0] as ExposureConditionDetail;
 
                             #region Dicom情報の取得
-                            for (nGroupOuterLop = 0; nGroupOuterLop < nLen_TugIdrow; nGroupOuterLop++)
+                            for (nGroupOuterLoop = 0; nGroupOuterLoop < nLen_TugIdrow; nGroupOuterLoop++)
                             {
                                 // Discontinuation leaves RAD_DOSE rows out but moves the index by
                                 // one, so the exposure sequence lands in slot 1.
@@ -1604,16 +1604,16 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                 // On N-CREATE, 00400301 is skipped but its slot is kept. The index
                                 // still advances once for every table row of any group while in
                                 // this loop.
-                                if (Type == MppsStatusType.IN_PROGRESS && TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00400301")
+                                if (Type == MppsStatusType.IN_PROGRESS && TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00400301")
                                 {
                                     nPatientStudy++;
                                     continue;
                                 }
 
-                                if (TugIdrow[nGroupOuterLop][INFO_GROUP_TAG_IDX] == "RAD_DOSE")
+                                if (TugIdrow[nGroupOuterLoop][INFO_GROUP_TAG_IDX] == "RAD_DOSE")
                                 {
-                                    val = ExposureConditionDetailList[0].GetValue(TugIdrow[nGroupOuterLop][DB_CODE_IDX]);
-                                    if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00181110")
+                                    val = ExposureConditionDetailList[0].GetValue(TugIdrow[nGroupOuterLoop][DB_CODE_IDX]);
+                                    if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00181110")
                                     {
                                         // A zero value is treated as absent, and the tag slot is
                                         // left empty.
@@ -1621,25 +1621,25 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         {
                                             radDoseInfo.tagArray[nPatientStudy] = new tagClass();
                                             radDoseInfo.tagArray[nPatientStudy].tag = Convert.ToString(exposureConditionDetail.EXIexpdst1);
-                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                         }
                                     }
-                                    else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00400306")
+                                    else if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00400306")
                                     {
                                         if (exposureConditionDetail.EXXInFaceDistance != 0)
                                         {
                                             radDoseInfo.tagArray[nPatientStudy] = new tagClass();
                                             radDoseInfo.tagArray[nPatientStudy].tag = Convert.ToString(exposureConditionDetail.EXXInFaceDistance);
-                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                         }
                                     }
-                                    else if (TugIdrow[nGroupOuterLop][DICOM_TAG_IDX] == "00400301")
+                                    else if (TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX] == "00400301")
                                     {
                                         radDoseInfo.tagArray[nPatientStudy] = new tagClass();
                                         // 00400301 reports the number of exposure entries,
                                         // including entries not taken.
                                         radDoseInfo.tagArray[nPatientStudy].tag = Convert.ToString(nExpCount);
-                                        radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                        radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                     }
                                     else
                                     {
@@ -1647,7 +1647,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                         {
                                             radDoseInfo.tagArray[nPatientStudy] = new tagClass();
                                             radDoseInfo.tagArray[nPatientStudy].tag = string.Copy((string)val);
-                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLop][DICOM_TAG_IDX];
+                                            radDoseInfo.tagArray[nPatientStudy].id = TugIdrow[nGroupOuterLoop][DICOM_TAG_IDX];
                                         }
                                     }
                                     nPatientStudy = nPatientStudy + 1;
@@ -1801,7 +1801,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #endregion
 
                 #region FILM_CONSInfo
-                List<DataSource> ExpConDetilDataSourceList = new List<DataSource>();
+                List<DataSource> ExpConDetailDataSourceList = new List<DataSource>();
                 InfoGroupClass filmconsInfo = null;
                 //4つ目はFILM_CONS
                 reqroot.InfoGroup[3] = new InfoGroupClass();
@@ -1827,11 +1827,11 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                         { continue; }
 
 
-                        ExpConDetilDataSourceList = ExpIdxList[i].GetDataSourceList("ExposureConditionDetail");
-                        if (ExpConDetilDataSourceList != null && ExpConDetilDataSourceList.Count > 0)
+                        ExpConDetailDataSourceList = ExpIdxList[i].GetDataSourceList("ExposureConditionDetail");
+                        if (ExpConDetailDataSourceList != null && ExpConDetailDataSourceList.Count > 0)
                         {
                             ExposureConditionDetail exposureConditionDetail =
-                                ExpConDetilDataSourceList[0] as ExposureConditionDetail;
+                                ExpConDetailDataSourceList[0] as ExposureConditionDetail;
 
                             #region  Blue Filter
 
@@ -1858,7 +1858,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                                 {
                                     if (TugIdrow[m][INFO_GROUP_TAG_IDX] == "FILM_INFO")
                                     {
-                                        val = ExpConDetilDataSourceList[0].GetValue(TugIdrow[m][DB_CODE_IDX]);
+                                        val = ExpConDetailDataSourceList[0].GetValue(TugIdrow[m][DB_CODE_IDX]);
 
                                         if (TugIdrow[m][DICOM_TAG_IDX] == "21000170")
                                         {
@@ -1992,7 +1992,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                         resroot = (QueueRoot)xmlSerializer.Deserialize(XmlReader.Create(fs, readerSettings));
 
                         //N-SETタグで返ってきたSOPUID(SOP Instance UID)を、ExpInfoDBに記録
-                        if (!(moddel_flg_Affect))
+                        if (!(uid_flg_Affect))
                         {
 
                             if (resroot.InfoGroup != null)
@@ -2211,20 +2211,20 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 string strSopInstanceUID = "1.2.392.200036.9107";   // 固定値
                 string strInst = "307";                             // 固定値（コード体系登録機関）
                 string strSerialNo = SerialNo;                      // シリアルNO(設定ファイル値)
-                string strShainingDate = DateTime.Now.ToString("yyyyMMdd");     // 現在日付
-                string strShainingTime = DateTime.Now.ToString("HHmmss");       // 現在時刻
+                string strCurrentDate = DateTime.Now.ToString("yyyyMMdd");     // 現在日付
+                string strCurrentTime = DateTime.Now.ToString("HHmmss");       // 現在時刻
                 {
                     // Leading zeros of HHmmss are stripped so the UID component has none: "000512"
                     // becomes "512", and "000000" stops at "0".
-                    char[] inBytes = strShainingTime.ToCharArray();
+                    char[] inChars = strCurrentTime.ToCharArray();
 
-                    foreach (char value in inBytes)
+                    foreach (char value in inChars)
                     {
                         if (value != '0')
                             break;
-                        strShainingTime = strShainingTime.Remove(0, 1);
+                        strCurrentTime = strCurrentTime.Remove(0, 1);
 
-                        if (strShainingTime == "0")
+                        if (strCurrentTime == "0")
                             break;
                     }
                 }
@@ -2233,9 +2233,9 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 // which becomes "451", and "000" gives "1".
                 string strInstanceNumber = DateTime.Now.ToString("fff") + "1";  // 現在時間ms…固定値
                 {
-                    char[] inBytes = strInstanceNumber.ToCharArray();
+                    char[] inChars = strInstanceNumber.ToCharArray();
 
-                    foreach (char value in inBytes)
+                    foreach (char value in inChars)
                     {
                         if (value != '0')
                             break;
@@ -2251,8 +2251,8 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 strWk = strSopInstanceUID + "." +
                         strInst + "." +
                         strSerialNo + "." +
-                        strShainingDate + "." +
-                        strShainingTime + "." +
+                        strCurrentDate + "." +
+                        strCurrentTime + "." +
                         strClassificationValue + "." +
                         strInstanceNumber;
 
@@ -2318,7 +2318,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 lock (QueFileNameLock)
                 {
                     string QueAPName;
-                    int Opeartion = 0;
+                    int Operation = 0;
                     int Result = 0;
                     string Target;
 
@@ -2336,10 +2336,10 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     Target = "Request_";
 
                     // タイムスタンプを読み込み
-                    string NowTimeDataTime = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    string NowDateTime = DateTime.Now.ToString("yyyyMMddHHmmss");
 
                     // 前回読み込み時と時間が同じかどうかでカウントアップするか判定
-                    if (QueFileTime == NowTimeDataTime)
+                    if (QueFileTime == NowDateTime)
                     {
                         // 前回取得時間と取得時間の差が無い場合はカウントアップ
                         SqNum += 1;
@@ -2347,17 +2347,17 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                     else
                     {
                         // 時間が違う場合、前回時間取得時間を更新し、0に戻す
-                        QueFileTime = NowTimeDataTime;
+                        QueFileTime = NowDateTime;
                         SqNum = 0;
                     }
 
                     // Builds the name prefix. For example, the third request in one second gives
                     // "MppsScu_yyyyMMddHHmmss_002_0_". SqNum is padded to three digits and simply
                     // grows longer past 999.
-                    strQueFileName = QueAPName + NowTimeDataTime + string.Format("_{0:d3}_{1}_", SqNum, Result);
+                    strQueFileName = QueAPName + NowDateTime + string.Format("_{0:d3}_{1}_", SqNum, Result);
 
                     // 連番、拡張子を追加してQueファイル名の作成
-                    strQueFileName = string.Concat(strQueFileName, Target, Opeartion, MppsDataAccessor.QUE_FILE_EXT);
+                    strQueFileName = string.Concat(strQueFileName, Target, Operation, MppsDataAccessor.QUE_FILE_EXT);
                 }
             }
             catch (Exception ex)
