@@ -1904,8 +1904,7 @@ namespace Dradevio.Consoles.DataAccessors.MppsDataAccessor
                 #endregion
 
                 #region 共通情報
-                CommonInfoClass commoninfo = null;
-                commoninfo = reqroot.CommonInfo = new CommonInfoClass();
+                CommonInfoClass commoninfo = reqroot.CommonInfo = new CommonInfoClass();
                 // The "MP_IS_" prefix is dropped as for the status tag: MP_IS_COMPLETED becomes
                 // "COMPLETED", and the gateway reads this as the request kind.
                 commoninfo.mpps_type = Type.ToString().Replace("MP_IS_", "");
